@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Soneta.Business;
 using Soneta.Kasa;
-using Soneta.Handel.HandelModule;
 using System.Collections.Immutable;
 
 namespace PriveTec.ZK.StronaInternetowa.Model
@@ -65,9 +64,9 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         // it spaces requests out rather than limiting how long a request may take.
         Thread.Sleep(Timeout);
         PriveTec.ZK.StronaInternetowa.Model.JSON.Client user = new Model.JSON.Client(kontrahent.Kod, Email);
-        // The virtual account number comes from the "ErptBokRachWirt" feature of the contractor
+        // The virtual account number comes from the "TorvavexBokRachWirt" feature of the contractor
         // and is sent together with the code and e-mail.
-        user.NrRachunkuWirt = kontrahent.Features.GetString("ErptBokRachWirt");
+        user.NrRachunkuWirt = kontrahent.Features.GetString("TorvavexBokRachWirt");
         // StringContent without an explicit media type is sent as text/plain in UTF-8, so the
         // server has to accept the JSON body under that content type.
         HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/weryfikacja", new StringContent(Model.JSON.JsonConverter.ToJson(user))).ConfigureAwait(false);

@@ -16,6 +16,8 @@ using Soneta.Types;
 using Soneta.Business.UI;
 using Soneta.Business.Db;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.InvoiceForWebClientsWorker), typeof(DokHandlowe))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>
@@ -37,11 +39,11 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
         }
 
         /// <summary>
-        /// The action shows only to operators whose ErptBokStrona feature is set.
+        /// The action shows only to operators whose TorvavexBokStrona feature is set.
         /// </summary>
         public bool IsVisibleCreateInvoices()
         {
-            var operatorPermission = Session.Login.Operator.Features.GetBool("ErptBokStrona");
+            var operatorPermission = Session.Login.Operator.Features.GetBool("TorvavexBokStrona");
             return operatorPermission;
         }
 

@@ -5,6 +5,8 @@ using Soneta.Business;
 using Soneta.Business.UI;
 using Soneta.CRM;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.RefreshWaterCounterWorker), typeof(Kontrahent))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>
@@ -36,7 +38,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
 
         public bool IsVisibleOdswiezAction()
         {
-            var operatorPermission = Context.Session.Login.Operator.Features.GetBool("ErptBokStronaAdmin");
+            var operatorPermission = Context.Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
             return operatorPermission;
         }
 

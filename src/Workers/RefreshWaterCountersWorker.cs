@@ -5,6 +5,8 @@ using Soneta.Business;
 using Soneta.Business.UI;
 using Soneta.CRM;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.RefreshWaterCountersWorker), typeof(Kontrahent))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>
@@ -34,11 +36,11 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
         }
 
         /// <summary>
-        /// Only operators with the ErptBokStronaAdmin feature see this action.
+        /// Only operators with the TorvavexBokStronaAdmin feature see this action.
         /// </summary>
         public bool IsVisibleOdswiezAction()
         {
-            var operatorPermission = Context.Session.Login.Operator.Features.GetBool("ErptBokStronaAdmin");
+            var operatorPermission = Context.Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
             return operatorPermission;
         }
 

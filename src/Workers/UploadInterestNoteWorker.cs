@@ -8,6 +8,8 @@ using Soneta.Business.App;
 using Soneta.Handel;
 using PriveTec.ZK.StronaInternetowa.Tools;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.UploadInterestNoteWorker), typeof(DokHandlowe))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>

@@ -18,10 +18,12 @@ using Infotelecom.Billing;
 using Soneta.Business.Db;
 using PriveTec.ZK.StronaInternetowa.Model.JSON;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.UploadInvoiceWorker), typeof(DokHandlowe))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>
-    /// Sends to the portal invoices of customers flagged ErptBokKlientWeb that were not yet marked
+    /// Sends to the portal invoices of customers flagged TorvavexBokKlientWeb that were not yet marked
     /// as sent.
     /// </summary>
     public class UploadInvoiceWorker
@@ -45,7 +47,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
             {
                 LogDoPliku.WriteLine($"Roczpoczynam synchronizację faktur");
                 SubTable kontrahenci = Session.GetCRM().Kontrahenci.WgKodu;
-                kontrahenci = kontrahenci[new FieldCondition.Equal("Features.ErptBokKlientWeb", true)];
+                kontrahenci = kontrahenci[new FieldCondition.Equal("Features.TorvavexBokKlientWeb", true)];
                 APIClient apiClient = new APIClient(Session);
                 InvoiceManager invoiceManager = new InvoiceManager(Session);
                 List<DokumentHandlowy> listaFaktur = new List<DokumentHandlowy>();
@@ -53,7 +55,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 {
                     LogDoPliku.WriteLine($"Synchronizuje klienta {kontrahent}");
                     SubTable<DokumentHandlowy> dokHandlowe = Session.GetHandel().DokHandlowe.WgKontrahent[kontrahent];
-                    dokHandlowe = dokHandlowe[new FieldCondition.GreaterEqual("Data", kontrahent.Features.GetDate("ErptBokDataRejestracji"))];
+                    dokHandlowe = dokHandlowe[new FieldCondition.GreaterEqual("Data", kontrahent.Features.GetDate("TorvavexBokDataRejestracji"))];
                     // Each customer's work is held in its own database transaction, which commits
                     // once that customer is done.
                     using (var SConnection = Session.Login.Database.OpenConnectionWithTransaction())
@@ -156,7 +158,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
 
         public bool IsVisibleInvoiceUploadAction()
         {
-            var operatorPermission = Session.Login.Operator.Features.GetBool("ErptBokStronaAdmin");
+            var operatorPermission = Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
             return operatorPermission;
         }
     }

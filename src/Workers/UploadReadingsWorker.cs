@@ -11,6 +11,8 @@ using PriveTec.ZK.StronaInternetowa.Model.JSON;
 using System.Collections.Generic;
 using Soneta.Business.Db;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.UploadReadingsWorker), typeof(B_Liczniki))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>
@@ -35,7 +37,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
             LogDoPliku.WriteLine($"Dodaje odczyty do bazy");
             APIClient apiClient = new APIClient(Session);
             SubTable kontrahenci = Session.GetCRM().Kontrahenci.WgKodu;
-            kontrahenci = kontrahenci[new FieldCondition.Equal("Features.ErptBokKlientWeb", true)];
+            kontrahenci = kontrahenci[new FieldCondition.Equal("Features.TorvavexBokKlientWeb", true)];
             foreach (Kontrahent kontrahent in kontrahenci)
             {
                 try

@@ -12,6 +12,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.UploadSettlementsWorker), typeof(Kontrahenci))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>

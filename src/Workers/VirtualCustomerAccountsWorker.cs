@@ -6,6 +6,8 @@ using Soneta.CRM;
 using System;
 using System.Collections.Generic;
 
+[assembly: Worker(typeof(PriveTec.ZK.StronaInternetowa.Workers.VirtualCustomerAccountsWorker), typeof(Kontrahenci))]
+
 namespace PriveTec.ZK.StronaInternetowa.Workers
 {
     /// <summary>
