@@ -33,7 +33,7 @@ namespace Soneta.Business.App
             Converters = { new StringEnumConverter() }
         };
 
-        private static readonly HashSet<(Database, string)> licences = new HashSet<(Database, string)>();
+        private static readonly HashSet<string> licences = new HashSet<string>();
         private readonly Dictionary<string, object> modules = new Dictionary<string, object>();
 
         public List<Operator> Operatorzy { get; set; } = new List<Operator>();
@@ -88,11 +88,14 @@ namespace Soneta.Business.App
 
         public DatabaseConnection OpenConnectionWithTransaction() => new DatabaseConnection();
 
-        /// <summary>Whether the product is licensed for this database; no licence is ever sold here.</summary>
-        public bool IsLicensed(string product) => licences.Contains((this, product));
+        /// <summary>Whether the product is licensed; no licence is ever sold here.</summary>
+        public bool IsLicensed(string product) => licences.Contains(product);
 
-        /// <summary>Only a test's own call grants a licence.</summary>
-        internal static void GrantLicence(Database database, string product) => licences.Add((database, product));
+        /// <summary>Only a test's own call grants or takes back a licence.</summary>
+        internal static void SetLicence(string product, bool granted)
+        {
+            if (granted) licences.Add(product); else licences.Remove(product);
+        }
     }
 
     public class Login
