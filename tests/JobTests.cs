@@ -216,11 +216,12 @@ namespace PriveTec.ZK.StronaInternetowa.Tests
         [Fact]
         public void DeactivateUsersSendsTheMarkedUsers()
         {
-            using var erp = new Erp();
+            using var erp = new Erp(seed => seed["users"][1]["deactivation_requested"] = true);
             var (_, output) = erp.Run("DeactivateUsersWorker.DeactivateUsers", "SelectedUsers=piotr@example.pl", "Deaktywuj()");
 
             Assert.Contains("Informacja: Deaktywowano 1 użytkowników strony", output);
             Assert.True((bool)erp.User("piotr@example.pl")["deactivated"]);
+            Assert.Null(erp.User("anna@example.pl")["deactivated"]);
         }
     }
 }
