@@ -24,7 +24,7 @@ namespace Soneta.Business.App
 
     public class Database
     {
-        public static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
             DateParseHandling = DateParseHandling.None,
             NullValueHandling = NullValueHandling.Ignore,
@@ -109,6 +109,6 @@ namespace Soneta.Business.App
         public Database Database { get; }
         public Operator Operator { get; }
         public IStorageProvider StorageProvider { get; }
-        public Session CreateSession(bool readOnly, bool config, string name = null) => new Session(this, readOnly, name);
+        public Session CreateSession(bool readOnly, bool config, string name = null) => new Session(this, name);
     }
 }

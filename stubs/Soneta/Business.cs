@@ -247,9 +247,8 @@ namespace Soneta.Business
 
     public class Session : IServiceProvider, IDisposable
     {
-        internal Session(Login login, bool readOnly, string name) { Login = login; ReadOnly = readOnly; Name = name; }
+        internal Session(Login login, string name) { Login = login; Name = name; }
         public Login Login { get; }
-        public bool ReadOnly { get; }
         public string Name { get; }
         public ITransaction Logout(bool editMode) => new Transaction();
         /// <summary>Writes the database back to the file it came from.</summary>
