@@ -35,7 +35,7 @@ namespace Infotelecom.Billing
         public string LokalizacjaSzerokosc { get; set; }
         [JsonProperty("Trasa")] public string KodTrasy { get; set; }
         [JsonProperty("Kontrahent")] public string KodKontrahenta { get; set; }
-        [JsonIgnore] public Kontrahent Kontrahent => Database.Kontrahenci.FirstOrDefault(k => k.Kod == KodKontrahenta);
+        [JsonIgnore] public Kontrahent Kontrahent => Database.KontrahentWgKodu(KodKontrahenta);
         public List<B_Wodomierz> Wodomierze { get; set; } = new List<B_Wodomierz>();
         public List<B_Odczyt> Odczyty { get; set; } = new List<B_Odczyt>();
         [JsonIgnore] public B_Wodomierz AktywnyWodomierz => Wodomierze.FirstOrDefault(w => w.Aktywny);

@@ -49,6 +49,9 @@ namespace Soneta.Business.App
         [JsonExtensionData] public IDictionary<string, JToken> Moduly { get; set; } = new Dictionary<string, JToken>();
         [JsonIgnore] public string FileName { get; private set; }
 
+        /// <summary>The contractor that a row refers to by code, or null.</summary>
+        public Kontrahent KontrahentWgKodu(string kod) => Kontrahenci.FirstOrDefault(k => k.Kod == kod);
+
         public static Database Load(string fileName)
         {
             var db = Parse(File.ReadAllText(fileName));

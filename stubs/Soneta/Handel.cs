@@ -30,7 +30,7 @@ namespace Soneta.Handel
         public string Seria { get; set; }
         public string NumerPelnyZapisany { get; set; }
         [JsonProperty("Kontrahent")] public string KodKontrahenta { get; set; }
-        [JsonIgnore] public Kontrahent Kontrahent => Database.Kontrahenci.FirstOrDefault(k => k.Kod == KodKontrahenta);
+        [JsonIgnore] public Kontrahent Kontrahent => Database.KontrahentWgKodu(KodKontrahenta);
         public Date Data { get; set; }
         public Date DataOperacji { get; set; }
         public StanDokumentuHandlowego Stan { get; set; }

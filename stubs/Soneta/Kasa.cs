@@ -26,7 +26,7 @@ namespace Soneta.Kasa
         private DokumentRozliczany dokument;
         public RozrachunekIdx() { Dokument = new DokumentRozliczany(); }
         [JsonProperty("Kontrahent")] public string KodKontrahenta { get; set; }
-        [JsonIgnore] public Kontrahent Podmiot => Database.Kontrahenci.FirstOrDefault(k => k.Kod == KodKontrahenta);
+        [JsonIgnore] public Kontrahent Podmiot => Database.KontrahentWgKodu(KodKontrahenta);
         public DokumentRozliczany Dokument { get => dokument; set { dokument = value; dokument.Rozrachunek = this; } }
         public TypRozrachunku Typ { get; set; }
         public Currency Kwota { get; set; }
