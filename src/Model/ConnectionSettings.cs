@@ -62,10 +62,10 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         public int EmailPort { get => GetValue<int>("EmailPort", 0); set => SetValue("EmailPort", value, AttributeType.Int); }
         public bool EmailSSL { get => GetValue<bool>("EmailSSL", false); set => SetValue("EmailSSL", value, AttributeType.Boolean); }
         /// <summary>
-        /// Saved with AttributeType.String although the value is a string array; GetValue casts the
-        /// stored object straight back to string[].
+        /// Saved with AttributeType.String as one text, the addresses joined by ';', and split again
+        /// when read.
         /// </summary>
-        public string[] EmailList { get => GetValue<string[]>("EmailList", new string[] { }); set => SetValue("EmailList", value, AttributeType.String); }
+        public string[] EmailList { get => GetValue<string>("EmailList", string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries); set => SetValue("EmailList", string.Join(";", value), AttributeType.String); }
 
         private ViewInfo cacheViewInfoListaMaili = null;
 

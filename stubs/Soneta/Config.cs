@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Newtonsoft.Json.Linq;
 using Soneta.Business;
 using Soneta.Types;
 
@@ -49,14 +48,15 @@ namespace Soneta.Config
     {
         public string Name { get; set; }
         public AttributeType Type { get; set; }
-        public object Value { get; set; }
+        private object value;
+        /// <summary>A text attribute keeps its value as text, as the ERP stores it.</summary>
+        public object Value { get => value; set => this.value = Type == AttributeType.String ? value?.ToString() : value; }
 
         /// <summary>A value read from the data file gets back the type it was stored with.</summary>
         [OnDeserialized]
         internal void Typed(StreamingContext context)
         {
-            if (Value is JArray list) Value = list.ToObject<string[]>();
-            else if (Value != null && Type == AttributeType.Int) Value = System.Convert.ToInt32(Value);
+            if (Value != null && Type == AttributeType.Int) Value = System.Convert.ToInt32(Value);
             else if (Value != null && Type == AttributeType.Percent) Value = new Percent(System.Convert.ToDecimal(Value));
         }
     }
