@@ -127,9 +127,10 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         {
             if (ConnectionSettings.GetListFromContextListMail(args.Context) != null)
                 return;
-            // NewlistListaMaili may return a MessageBoxInformation on error; the "as" cast then
-            // yields null and null is stored in the context.
-            args.Context.Set(this.NewlistListaMaili() as ArrayListListaMaili);
+            // NewlistListaMaili may return a MessageBoxInformation on error; its message is then
+            // raised, so null never reaches the context and the view.
+            object lista = this.NewlistListaMaili();
+            args.Context.Set(lista as ArrayListListaMaili ?? throw new Exception(((MessageBoxInformation)lista).Caption));
         }
 
         private void ViewInfo_CreateViewListaMaili(
