@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using Infotelecom.Billing;
@@ -81,6 +82,14 @@ namespace PriveTec.ZK.StronaInternetowa.Tests
             var mail = MimeKit.MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(smtp.ReceivedEmail[0].Data)));
             Assert.Equal(("Wiadomość testowa", "bok@example.pl"), (mail.Subject, mail.From.Mailboxes.Single().Address));
             Assert.StartsWith("Ustawienia w Enova zostały skonfigurowane prawidłowo", mail.TextBody);
+
+            // A short date with slashes still names one log file in the log folder (a new receiver:
+            // the first run's client still holds its connection).
+            using var smtp2 = Configuration.Configure().WithAddress(IPAddress.Loopback).WithRandomPort().Build();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try { Assert.Contains("Informacja: Wiadomość testowa została wysłana", erp.Run("ConnectionSettings", $"EmailPort={smtp2.Configuration.Port}", "SendTestMessageConnectionSettings()").Output); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

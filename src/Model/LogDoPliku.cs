@@ -31,8 +31,8 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         private async Task SetLogFilePathAsync()
         {
             // One file per day; the name uses the short date format of the current culture, so it
-            // varies with regional settings.
-            LogFileName = "Log_" + DateTime.Today.ToShortDateString() + ".log";
+            // varies with regional settings; slashes become dashes so the date cannot split the path.
+            LogFileName = "Log_" + DateTime.Today.ToShortDateString().Replace('/', '-') + ".log";
             string filePathTmp = Environment.ExpandEnvironmentVariables(Path.Combine(LogFilePath, LogFileName));
 
             if (CheckDirectory())
@@ -68,9 +68,9 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                     sw.WriteLine($"[{DateTime.Now.ToLongTimeString()}] {message}");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                throw new DirectoryNotFoundException("Nie można utwrzyć pliku .log w lokalizacji " + Environment.ExpandEnvironmentVariables(LogFilePath));
+                throw new DirectoryNotFoundException("Nie można utwrzyć pliku .log w lokalizacji " + Environment.ExpandEnvironmentVariables(LogFilePath), ex);
             }
         }
 
@@ -113,9 +113,9 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                     str = streamReader.ReadToEnd();
                 return str;
             }
-            catch
+            catch (Exception ex)
             {
-                throw new Exception("Zła ścieżka do pliku z Logami");
+                throw new Exception("Zła ścieżka do pliku z Logami", ex);
             }
 
         }
