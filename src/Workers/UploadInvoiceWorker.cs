@@ -75,7 +75,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                                     LogDoPliku.WriteLine($"Wysyłam fakturę {doc.NumerPelnyZapisany} na FTP");
                                     if (invoiceManager.UploadInvoice(doc))
                                     {
-                                        listaFaktur.Add(doc);
+                                        listaFaktur.Add(obj);
                                     }
                                 }
                             }
