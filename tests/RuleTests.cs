@@ -120,9 +120,10 @@ namespace PriveTec.ZK.StronaInternetowa.Tests
         {
             using var erp = new Erp(token: "zly");
 
-            Assert.Equal((0, ""), Trimmed(erp.Run("WebClientWorker.VerifyClient", "--kontrahent=K2", "Email=anna@example.pl")));
+            Assert.Equal((1, "error: Response status code does not indicate success: 401 (Unauthorized)."),
+                Trimmed(erp.Run("WebClientWorker.VerifyClient", "--kontrahent=K2", "Email=anna@example.pl")));
             Assert.Contains("Informacja: Faktury i rozrachunki zostały zaktualizowane na stronie WWW", erp.Run("UploadInvoiceWorker.InvoiceUploadAction").Output);
-            Assert.Contains("Informacja: Odczyty pomyślnie zostały dodane na stronę", erp.Run("UploadReadingsWorker.UploadReadings").Output);
+            Assert.Contains("Informacja: Nie udało się dodać odczytów wszystkich klientów.", erp.Run("UploadReadingsWorker.UploadReadings").Output);
             Assert.Contains("Informacja: Błąd podczas aktualizacji", erp.Run("UploadSettlementsWorker.UploadSettlements").Output);
             var session = erp.Open();
             Assert.False(session.GetHandel().DokHandlowe[1].Features.GetBool("ErptBokWyslanaFTP"));

@@ -71,12 +71,12 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 if (checkOtherUsersClient)
                 {
                     //ktos ma kontrahenta!
-                    var verifiedUserEmail = klienci.Any(u => u.Clients.Any(c => c.ID == FirstSelected.Kod && c.IsVerified));
-                    // Only a verified link held elsewhere triggers the reassign prompt; the e-mail
-                    // shown is the first user found holding the code, which may be unverified.
+                    var verifiedUserEmail = klienci.Any(u => u.Email != prms.Email && u.Clients.Any(c => c.ID == FirstSelected.Kod && c.IsVerified));
+                    // Only a link verified for another user triggers the reassign prompt, which
+                    // names that user.
                     if (verifiedUserEmail)
                     {
-                        return new MessageBoxInformation("Informacja", $"Kontrahent {FirstSelected.Nazwa} jest już przypisany do {klienci.Find(u => u.Clients.Any(c => c.ID == FirstSelected.Kod)).Email} {Environment.NewLine}Zmienić przypisanie kontrahenta do użytkownika {prms.Email}?")
+                        return new MessageBoxInformation("Informacja", $"Kontrahent {FirstSelected.Nazwa} jest już przypisany do {klienci.Find(u => u.Email != prms.Email && u.Clients.Any(c => c.ID == FirstSelected.Kod && c.IsVerified)).Email} {Environment.NewLine}Zmienić przypisanie kontrahenta do użytkownika {prms.Email}?")
                         {
                             YesHandler = () => Przepnij(prms.Email, prms.DataRejestracji, FirstSelected.Kod, Context.Session)
                         };
@@ -128,10 +128,10 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
             }
             catch (Exception ex)
             {
-                // Errors are only logged; the action then returns null, so no message is shown.
+                // Errors are logged and passed on, so the operator sees them.
                 EnovaLog.SaveToEnovaLog(ex);
+                throw;
             }
-            return null;
         }
 
         /// <summary>
