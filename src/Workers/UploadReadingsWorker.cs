@@ -38,6 +38,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
             APIClient apiClient = new APIClient(Session);
             SubTable kontrahenci = Session.GetCRM().Kontrahenci.WgKodu;
             kontrahenci = kontrahenci[new FieldCondition.Equal("Features.TorvavexBokKlientWeb", true)];
+            bool blad = false;
             foreach (Kontrahent kontrahent in kontrahenci)
             {
                 try
@@ -94,12 +95,15 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 }
                 catch (Exception exc)
                 {
+                    blad = true;
                     Tools.EnovaLog.SaveToEnovaLog($"Błąd podczas wysyłania odczytów kontrahenta {kontrahent.Nazwa}({kontrahent.Kod})");
                     Tools.EnovaLog.SaveToEnovaLog(exc);
                     LogDoPliku.WriteLine($"Błąd podczas wysyłania odczytów kontrahenta {kontrahent.Nazwa}({kontrahent.Kod})");
                     LogDoPliku.SaveEnovaError(exc, true);
                 }
             }
+            if (blad)
+                return new MessageBoxInformation("Informacja", "Nie udało się dodać odczytów wszystkich klientów.\nWięcej informacji w Logu.");
             return new MessageBoxInformation("Informacja", "Odczyty pomyślnie zostały dodane na stronę");
         }
     }

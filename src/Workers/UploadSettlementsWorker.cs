@@ -43,12 +43,13 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 // portal user are never synchronised.
                 var klienci = client.GetUsersAsync().Result;
                 CRMModule crm = CRMModule.GetInstance(Session);
+                bool blad = false;
                 foreach (PriveTec.ZK.StronaInternetowa.Model.JSON.User u in klienci)
                 {
                     foreach (ClientLite client2 in u.Clients)
                     {
-                        // A failure for one customer is logged and the loop moves on to the next
-                        // customer.
+                        // A failure for one customer is logged, the loop moves on to the next
+                        // customer, and the result then reports it.
                         try
                         {
                             // The portal client ID is used as the ERP customer code.
@@ -149,10 +150,13 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                         }
                         catch (Exception ex)
                         {
+                            blad = true;
                             LogDoPliku.WriteLine(ex.Message);
                         }
                     }
                 }
+                if (blad)
+                    return new MessageBoxInformation("Informacja", "Nie udało się zaktualizować rozrachunków wszystkich klientów.\nWięcej informacji w Logu.");
                 LogDoPliku.WriteLine("Zaktualizowano rozrachunki");
                 return new MessageBoxInformation("Informacja", "Zaktualizowano rozrachunki na stronie WWW");
             }
