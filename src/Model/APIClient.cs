@@ -225,8 +225,8 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       
     }
     /// <summary>
-    /// Returns null, not an exception, when the body cannot be deserialized into settlements; a
-    /// non-success status still throws. Callers must therefore handle null.
+    /// Returns null, not an exception, when the body cannot be deserialized into settlements, after
+    /// logging the error; a non-success status still throws. Callers must therefore handle null.
     /// </summary>
     public async Task<List<Settlement>> GetSettlementsAsync(string code)
     {
@@ -242,7 +242,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
           List<Settlement> jsonResponse = JsonConvert.DeserializeObject<List<Settlement>>(responseBody);
           return jsonResponse;
         }
-        catch (Exception) { return null; }
+        catch (Exception ex) { EnovaLog.SaveToEnovaLog(ex); return null; }
       }
       catch (Exception ex)
       {

@@ -83,7 +83,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
         /// </summary>
         private object FakturujWorker(List<B_Licznik> licznikiDoFakturowania, FakturyMasoweWrapper p, Session sess)
         {
-            Session s = sess.Login.CreateSession(false, false);
+            using Session s = sess.Login.CreateSession(false, false);
             B_LicznikFakturowanieMasoweWorker worker = new B_LicznikFakturowanieMasoweWorker()
             {
                 Liczniki = licznikiDoFakturowania.ToArray(),
