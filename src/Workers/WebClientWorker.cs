@@ -71,12 +71,12 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 if (checkOtherUsersClient)
                 {
                     //ktos ma kontrahenta!
-                    var verifiedUserEmail = klienci.Any(u => u.Email != prms.Email && u.Clients.Any(c => c.ID == FirstSelected.Kod && c.IsVerified));
+                    var verifiedUser = klienci.Find(u => u.Email != prms.Email && u.Clients.Any(c => c.ID == FirstSelected.Kod && c.IsVerified));
                     // Only a link verified for another user triggers the reassign prompt, which
                     // names that user.
-                    if (verifiedUserEmail)
+                    if (verifiedUser != null)
                     {
-                        return new MessageBoxInformation("Informacja", $"Kontrahent {FirstSelected.Nazwa} jest już przypisany do {klienci.Find(u => u.Email != prms.Email && u.Clients.Any(c => c.ID == FirstSelected.Kod && c.IsVerified)).Email} {Environment.NewLine}Zmienić przypisanie kontrahenta do użytkownika {prms.Email}?")
+                        return new MessageBoxInformation("Informacja", $"Kontrahent {FirstSelected.Nazwa} jest już przypisany do {verifiedUser.Email} {Environment.NewLine}Zmienić przypisanie kontrahenta do użytkownika {prms.Email}?")
                         {
                             YesHandler = () => Przepnij(prms.Email, prms.DataRejestracji, FirstSelected.Kod, Context.Session)
                         };
