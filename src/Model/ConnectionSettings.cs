@@ -139,7 +139,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         {
             ArrayListListaMaili list = ConnectionSettings.GetListFromContextListMail(
             args.Context) as ArrayListListaMaili;
-            args.DataSource = (object)list.ToArray();
+            args.DataSource = list.ToArray();
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
             if (args.Action == ActionEventArgs.Actions.Delete)
             {
                 list.Remove(args.FocusedData as AdresMail);
-                args.Context.Set((object)list);
+                args.Context.Set(list);
                 this.SaveArrayListToXML();
             }
             // Any action other than New ends here, including Delete after it has saved.
@@ -166,7 +166,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                 Mail = ""
             };
             list.Add(o);
-            args.FocusedData = (object)o;
+            args.FocusedData = o;
         }
 
         public static string SaveToXmlStaticAdresyEmail(Context cx)
@@ -182,7 +182,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         private static string _SaveArrayListToXML(Session session, ArrayList ArrayList)
         {
             List<AdresMail> LitaAdresow = new List<AdresMail>();
-            foreach (AdresMail Mail in (ArrayList)ArrayList)
+            foreach (AdresMail Mail in ArrayList)
                 LitaAdresow.Add(new AdresMail(session)
                 {
                     Mail = Mail.Mail
@@ -210,11 +210,11 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                     ArrayListListaMaili list = new ArrayListListaMaili();
                     foreach (object o1 in (ArrayList)o)
                         list.Add(o1);
-                    return (object)list;
+                    return list;
                 }
                 return (ArrayListListaMaili)cx[typeof(ArrayListListaMaili)];
             }
-            return (object)null;
+            return null;
         }
 
         /// <summary>
@@ -229,13 +229,13 @@ namespace PriveTec.ZK.StronaInternetowa.Model
             try
             {
                 foreach (AdresMail Mail in Adresy)
-                    arrayListListaMaili.Add((object)Mail);
+                    arrayListListaMaili.Add(Mail);
             }
             catch (Exception ex)
             {
-                return (object)new MessageBoxInformation(ex.Message);
+                return new MessageBoxInformation(ex.Message);
             }
-            return (object)arrayListListaMaili;
+            return arrayListListaMaili;
         }
 
         #endregion

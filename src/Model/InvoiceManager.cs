@@ -74,7 +74,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                 WgCen = false,
                 DrukujZmianyNabywcyOdbiorcy = false
             };
-            context.Set((object)myParametryWydruku);
+            context.Set(myParametryWydruku);
 
             ParametryWydrukuDokumentu drukuDokumentu = new ParametryWydrukuDokumentu(context)
             {
@@ -82,7 +82,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                 Duplikat = false,
                 IloscKopii = 0
             };
-            context.Set((object)drukuDokumentu);
+            context.Set(drukuDokumentu);
 
             ReportResult reportResult = new ReportResult()
             {
@@ -90,17 +90,17 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                 DataType = typeof(DokumentHandlowy),
                 TemplateFileName = PrintTemplateName
             };
-            context.Set((object)Invoice);
+            context.Set(Invoice);
 
             reportResult.Context = context;
-            IReportService requiredService = (IReportService)reportResult.Context.Session.GetRequiredService<IReportService>();
+            IReportService requiredService = reportResult.Context.Session.GetRequiredService<IReportService>();
 
             // The generated stream is copied to the file and flushed before the path is returned,
             // so the file is complete when read back.
             using (Stream stream = requiredService.GenerateReport(reportResult))
             using (FileStream fileStream = File.Create(documentFileName))
             {
-                Soneta.Tools.CoreTools.StreamCopy(stream, (Stream)fileStream);
+                Soneta.Tools.CoreTools.StreamCopy(stream, fileStream);
                 fileStream.Flush();
             }
             return documentFileName;

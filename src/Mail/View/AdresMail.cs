@@ -52,7 +52,7 @@ namespace PriveTec.ZK.StronaInternetowa.Mail.View {
             string Message = ConnectionSettings.SaveToXmlStaticAdresyEmail(cx);
             // A null result tells the ERP the commit succeeded; any other text is shown as a
             // message.
-            return (Message == "Zapisano") ? null : (object)Message;
+            return (Message == "Zapisano") ? null : Message;
         }
 
         public object OnCommitted(Context cx) {
