@@ -95,8 +95,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         // rethrows.
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-        List<PriveTec.ZK.StronaInternetowa.Model.JSON.User> jsonResponse = JsonConvert.DeserializeObject<List<PriveTec.ZK.StronaInternetowa.Model.JSON.User>>(responseBody);
-        return jsonResponse;
+        return JsonConvert.DeserializeObject<List<PriveTec.ZK.StronaInternetowa.Model.JSON.User>>(responseBody);
       }
       catch (Exception ex)
       {
@@ -214,8 +213,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/klienci-saldo").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-        List<PriveTec.ZK.StronaInternetowa.Model.JSON.Balance> jsonResponse = JsonConvert.DeserializeObject<List<PriveTec.ZK.StronaInternetowa.Model.JSON.Balance>>(responseBody);
-        return jsonResponse;
+        return JsonConvert.DeserializeObject<List<PriveTec.ZK.StronaInternetowa.Model.JSON.Balance>>(responseBody);
       }
       catch (Exception ex)
       {
@@ -239,8 +237,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
 
         try
         {
-          List<Settlement> jsonResponse = JsonConvert.DeserializeObject<List<Settlement>>(responseBody);
-          return jsonResponse;
+          return JsonConvert.DeserializeObject<List<Settlement>>(responseBody);
         }
         catch (Exception ex) { EnovaLog.SaveToEnovaLog(ex); return null; }
       }

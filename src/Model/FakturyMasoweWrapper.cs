@@ -27,8 +27,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         public object GetListSeriaFaktury()
         {
             HandelModule module = StaticsHandelModule.GetHandel(Session);
-            string[] list = module.DefDokHandlowych.WgSymbolu["FV"].GetListSeria();
-            return list;
+            return module.DefDokHandlowych.WgSymbolu["FV"].GetListSeria();
         }
     }
 }

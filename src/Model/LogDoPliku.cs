@@ -107,11 +107,9 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                 // Always recomputes the path, so it reads today's file, not the one a long-lived
                 // instance is writing to.
                 SetLogFilePathAsync().Wait();
-                string str;
                 using (FileStream fileStream = File.OpenRead(FilePath))
                 using (StreamReader streamReader = new StreamReader(fileStream))
-                    str = streamReader.ReadToEnd();
-                return str;
+                    return streamReader.ReadToEnd();
             }
             catch (Exception ex)
             {

@@ -10,12 +10,9 @@ namespace PriveTec.ZK.StronaInternetowa.Tools
         /// s gives 20 × 30 / 10 = 60 s.
         /// </summary>
         public static string CalculateTime(int counter, int MaxNumberOfItems, DateTime startTime) {
-            
-            TimeSpan timeSpan;
             // Avoids dividing by zero before the first item is done.
             if (counter == 0) counter = 1;
-            timeSpan = TimeSpan.FromTicks((DateTime.Now.Subtract(startTime).Ticks * (MaxNumberOfItems - counter)) / counter);
-            return timeSpan.ToString("g");
+            return TimeSpan.FromTicks((DateTime.Now.Subtract(startTime).Ticks * (MaxNumberOfItems - counter)) / counter).ToString("g");
         }
     }
 }

@@ -43,8 +43,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
         /// </summary>
         public bool IsVisibleCreateInvoices()
         {
-            var operatorPermission = Session.Login.Operator.Features.GetBool("TorvavexBokStrona");
-            return operatorPermission;
+            return Session.Login.Operator.Features.GetBool("TorvavexBokStrona");
         }
 
         /// <summary>

@@ -38,8 +38,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
 
         public bool IsVisibleOdswiezAction()
         {
-            var operatorPermission = Context.Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
-            return operatorPermission;
+            return Context.Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
         }
 
         private object OdswiezLiczniki(Kontrahent Kontrahent)

@@ -40,8 +40,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
         /// </summary>
         public bool IsVisibleOdswiezAction()
         {
-            var operatorPermission = Context.Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
-            return operatorPermission;
+            return Context.Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
         }
 
         public object OdswiezLiczniki()

@@ -158,8 +158,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
 
         public bool IsVisibleInvoiceUploadAction()
         {
-            var operatorPermission = Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
-            return operatorPermission;
+            return Session.Login.Operator.Features.GetBool("TorvavexBokStronaAdmin");
         }
     }
 }

@@ -121,7 +121,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                             }
 
                             //rozrachunki do usunięcia (z pominięciem zaaktualizowanych)
-                            List<Settlement> doUsunieciaLista = new List<Settlement>().ToList();
+                            List<Settlement> doUsunieciaLista = new List<Settlement>();
                             foreach (RozrachunekIdx item in doPorownania)
                             {
                                 doUsunieciaLista.Add(new Settlement(item));

@@ -20,9 +20,7 @@ namespace PriveTec.ZK.StronaInternetowa.Mail.View {
         public static List<JsonAdresMail> GetListJsonAdresMail(Session session) {            
             // A missing or unreadable file yields an empty string, so the result is an empty list.
             string ByteNotation = ToolsView.GetByteNotationFromJsonFile(session, ConnectionSettings.ErpAdresMail.AdresMail);
-            List<JsonAdresMail> JsonAdresMailList = ToolsView.DeserializerJson<JsonAdresMail>(ByteNotation);
-
-            return JsonAdresMailList;
+            return ToolsView.DeserializerJson<JsonAdresMail>(ByteNotation);
         }
 
         public static string SaveListAdresMail(List<AdresMail> ListAdresMail, Session session) {
