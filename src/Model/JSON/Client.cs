@@ -13,14 +13,14 @@ namespace PriveTec.ZK.StronaInternetowa.Model.JSON {
         public Client(string ID, string Email) {
             this.ID = ID;
             this.Email = Email;
-            // ID2 mirrors ID so both JSON fields carry the same value; a later set of ID does not
-            // update ID2.
-            this.ID2 = ID;
+            // ClientID mirrors ID so both JSON fields carry the same value; a later set of ID does
+            // not update ClientID.
+            this.ClientID = ID;
         }
 
         public Client(string ID, List<Licznik> Liczniki) {
             this.ID = ID;
-            this.ID2 = ID;
+            this.ClientID = ID;
             this.Liczniki = Liczniki;
         }
 
@@ -37,7 +37,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model.JSON {
         public string ID { get; set; }
 
         [JsonProperty("client_id")]
-        public string ID2 { get; set; }
+        public string ClientID { get; set; }
 
         [JsonProperty("Liczniki")]
         public List<Licznik> Liczniki { get; set; }
