@@ -33,7 +33,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     /// Delay in milliseconds applied before each request with Thread.Sleep; it is not an HTTP
     /// timeout, and HttpClient keeps its own default timeout.
     /// </summary>
-    private const int Timeout = 1000;
+    private const int RequestDelay = 1000;
     private LogDoPliku LogDoPliku { get; set; } = new LogDoPliku();
 
     // Konstruktor klasy APIClient
@@ -59,10 +59,10 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        // Thread.Sleep blocks the calling thread for Timeout milliseconds before every request, so
-        // each call to this client costs at least one second even when the server answers at once;
-        // it spaces requests out rather than limiting how long a request may take.
-        Thread.Sleep(Timeout);
+        // Thread.Sleep blocks the calling thread for RequestDelay milliseconds before every request,
+        // so each call to this client costs at least one second even when the server answers at
+        // once; it spaces requests out rather than limiting how long a request may take.
+        Thread.Sleep(RequestDelay);
         PriveTec.ZK.StronaInternetowa.Model.JSON.Client user = new Model.JSON.Client(kontrahent.Kod, Email);
         // The virtual account number comes from the "TorvavexBokRachWirt" feature of the contractor
         // and is sent together with the code and e-mail.
@@ -89,7 +89,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/klienci").ConfigureAwait(false);
         // Turns any non-2xx status into an HttpRequestException, which the catch below logs and
         // rethrows.
@@ -112,7 +112,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         LogDoPliku.WriteLine($"Wysyłanie faktury {Invoice}");
         MultipartFormDataContent form = new MultipartFormDataContent();
         var fileContent = new ByteArrayContent(InvoicePDF, 0, InvoicePDF.Length);
@@ -153,7 +153,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     /// </summary>
     public async Task<bool> ChangeClient(string email, string code)
     {
-      Thread.Sleep(Timeout);
+      Thread.Sleep(RequestDelay);
       PriveTec.ZK.StronaInternetowa.Model.JSON.Client client = new PriveTec.ZK.StronaInternetowa.Model.JSON.Client(code, email);
       HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/przenies-klienta", new StringContent(Model.JSON.JsonConverter.ToJson(client))).ConfigureAwait(false);
       if (response.IsSuccessStatusCode)
@@ -179,7 +179,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         PriveTec.ZK.StronaInternetowa.Model.JSON.Invoice invoice = new Model.JSON.Invoice(document);
         HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/faktury", new StringContent(Model.JSON.JsonConverter.ToJson(invoice))).ConfigureAwait(false);
         
@@ -209,7 +209,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/klienci-saldo").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -230,7 +230,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/rozrachunki/klient/"+code).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -255,7 +255,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         Model.JSON.Balance UserBalance = new Model.JSON.Balance(balance, client.Kod);
 
         HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/saldo", new StringContent(Model.JSON.JsonConverter.ToJson(UserBalance))).ConfigureAwait(false);
@@ -286,7 +286,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         PriveTec.ZK.StronaInternetowa.Model.JSON.Invoice invoice = new Model.JSON.Invoice(document);
         HttpResponseMessage response = await httpClient.PutAsync(AdresStrony + "/api/faktury", new StringContent(Model.JSON.JsonConverter.ToJson(invoice))).ConfigureAwait(false);
         if (response.IsSuccessStatusCode)
@@ -318,7 +318,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/rozrachunki/klient/" + code + "/usun", new StringContent(string.Empty)).ConfigureAwait(false);
         if (response.IsSuccessStatusCode)
         {
@@ -353,7 +353,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         string Json = JsonConvert.SerializeObject(settlements);
         // The body is serialized before the delay, so a serialization error is thrown without
         // waiting.
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/rozrachunki/uuid/usun", new StringContent(Json)).ConfigureAwait(false);
 
         if (response.IsSuccessStatusCode)
@@ -386,7 +386,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         List<PriveTec.ZK.StronaInternetowa.Model.JSON.Settlement> settlementList = new List<PriveTec.ZK.StronaInternetowa.Model.JSON.Settlement>();
         foreach (RozrachunekIdx rozrachunek in settlements)
         {
@@ -420,7 +420,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/zmiana/id", new StringContent(Model.JSON.JsonConverter.ToJson(client))).ConfigureAwait(false);
         
 
@@ -448,7 +448,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     /// </summary>
     public async Task<bool> PostLicznikiAsync(List<PriveTec.ZK.StronaInternetowa.Model.JSON.Licznik> liczniki, string code)
     {
-      Thread.Sleep(Timeout);  
+      Thread.Sleep(RequestDelay);  
       PriveTec.ZK.StronaInternetowa.Model.JSON.Client client = new PriveTec.ZK.StronaInternetowa.Model.JSON.Client(code, liczniki);
 
       string json = Newtonsoft.Json.JsonConvert.SerializeObject(client);
@@ -468,7 +468,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         List<PriveTec.ZK.StronaInternetowa.Model.JSON.Invoice> InvoiceList = new List<PriveTec.ZK.StronaInternetowa.Model.JSON.Invoice>();
 
         foreach (DokumentHandlowy document in documents)
@@ -509,7 +509,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
 
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(Readings);
         var stringContent = new StringContent(json);
@@ -531,7 +531,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.GetAsync($"" + AdresStrony + "/api/odczyty").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -547,7 +547,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(readings);
         var stringContent = new StringContent(json);
         HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/odczyty/status", stringContent).ConfigureAwait(false);
@@ -568,7 +568,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         HttpResponseMessage response = await httpClient.GetAsync($"" + AdresStrony + "/api/deaktywacja/user").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -584,7 +584,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(users);
         var stringContent = new StringContent(json);
         HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/deaktywacja/user", stringContent).ConfigureAwait(false);
@@ -606,7 +606,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       try
       {
-        Thread.Sleep(Timeout);
+        Thread.Sleep(RequestDelay);
         string JSONcontent = Newtonsoft.Json.JsonConvert.SerializeObject(Clients);
         HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/klienci-rachunek", new StringContent(JSONcontent)).ConfigureAwait(false);
         if (response.IsSuccessStatusCode)
