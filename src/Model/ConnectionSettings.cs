@@ -181,14 +181,14 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         /// </summary>
         private static string _SaveArrayListToXML(Session session, ArrayList ArrayList)
         {
-            List<AdresMail> LitaAdresow = new List<AdresMail>();
+            List<AdresMail> ListaAdresow = new List<AdresMail>();
             foreach (AdresMail Mail in ArrayList)
-                LitaAdresow.Add(new AdresMail(session)
+                ListaAdresow.Add(new AdresMail(session)
                 {
                     Mail = Mail.Mail
                 });
             
-            return JsonAdresMail.SaveListAdresMail(LitaAdresow, session);
+            return JsonAdresMail.SaveListAdresMail(ListaAdresow, session);
         }
 
         public void SaveArrayListToXML() =>
@@ -208,8 +208,8 @@ namespace PriveTec.ZK.StronaInternetowa.Model
                 if (type == typeof(ArrayList))
                 {
                     ArrayListListaMaili list = new ArrayListListaMaili();
-                    foreach (object o1 in (ArrayList)o)
-                        list.Add(o1);
+                    foreach (object item in (ArrayList)o)
+                        list.Add(item);
                     return list;
                 }
                 return (ArrayListListaMaili)cx[typeof(ArrayListListaMaili)];

@@ -86,8 +86,8 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                             LogDoPliku.WriteLine($"Wysyłam faktruy klienta {kontrahent}");
                             // A failed post leaves the flags unset; the list is still cleared, so
                             // the next customer starts empty.
-                            var succes = apiClient.InvoicesPostAsync(listaFaktur, kontrahent.Kod).Result;
-                            if (succes)
+                            var success = apiClient.InvoicesPostAsync(listaFaktur, kontrahent.Kod).Result;
+                            if (success)
                             {
                                 using (Session Ses = Session.Login.CreateSession(false, false, "SynchronizatorZK"))
                                 {

@@ -46,7 +46,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                     using (Session Ses = Session.Login.CreateSession(false, false))
                     {
                         List<Reading> readings = new List<Reading>();
-                        List<B_Odczyt> readingsToFalse = new List<B_Odczyt>();
+                        List<B_Odczyt> readingsToMark = new List<B_Odczyt>();
                         Infotelecom.Billing.BillingModule billingModule = Ses.GetBilling();
                         // Every unsent reading gets the meter's current active water meter number,
                         // even a reading from before the meter was changed.
@@ -65,7 +65,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                                 LogDoPliku.WriteLine($"Dodaje odczyt {odczyt} z licznika {odczyt.Licznik}");
                                 // The reading and its record are kept in step so that only posted
                                 // readings get marked.
-                                readingsToFalse.Add(odczyt);
+                                readingsToMark.Add(odczyt);
                                 readings.Add(reading);
                             }
                         }
@@ -79,11 +79,11 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                                 LogDoPliku.WriteLine($"Wysyłam odczyty klienta {kontrahent}");
                                 using (ITransaction tx = Ses.Logout(true))
                                 {
-                                    foreach (B_Odczyt odczyt in readingsToFalse)
+                                    foreach (B_Odczyt odczyt in readingsToMark)
                                     {
                                         odczyt.Features["ErptBokDodanyDoBazy"] = true;
                                     }
-                                    LogDoPliku.WriteLine($"Zatwierdzam {readingsToFalse.Count} odczytów");
+                                    LogDoPliku.WriteLine($"Zatwierdzam {readingsToMark.Count} odczytów");
                                     tx.CommitUI();
                                 }
                             }

@@ -46,14 +46,14 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 bool blad = false;
                 foreach (PriveTec.ZK.StronaInternetowa.Model.JSON.User u in klienci)
                 {
-                    foreach (ClientLite client2 in u.Clients)
+                    foreach (ClientLite clientLite in u.Clients)
                     {
                         // A failure for one customer is logged, the loop moves on to the next
                         // customer, and the result then reports it.
                         try
                         {
                             // The portal client ID is used as the ERP customer code.
-                            Kontrahent kontr = crm.Kontrahenci.WgKodu[client2.ID];
+                            Kontrahent kontr = crm.Kontrahenci.WgKodu[clientLite.ID];
 
                             LogDoPliku.WriteLine($"Synchronizuje rozrachunki klienta {kontr}");
 
@@ -63,7 +63,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                             // open receivables sent below. Example: liabilities 50 and receivables
                             // 120 give 50 - 120 = -70.
                             decimal ileNaDzien = 0;
-                            decimal doUsuniecia = 0;
+                            decimal minusNaleznosci = 0;
 
                             bool nowaApi = false;
                             var settlementsApi = client.GetSettlementsAsync(kontr.Kod).Result;
@@ -116,7 +116,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                                     }
 
                                     // Kept separate and added to the balance only after the loop.
-                                    doUsuniecia -= settlement.DoRozliczenia.Value;
+                                    minusNaleznosci -= settlement.DoRozliczenia.Value;
                                 }
                             }
 
@@ -127,7 +127,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                                 doUsunieciaLista.Add(new Settlement(item));
                             }
 
-                            ileNaDzien += doUsuniecia;
+                            ileNaDzien += minusNaleznosci;
 
                             LogDoPliku.WriteLine($"Usuwam rozrachunki {kontr}");
 

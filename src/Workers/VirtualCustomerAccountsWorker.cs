@@ -36,7 +36,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
         {
             try
             {
-                int t = 0;
+                int count = 0;
                 CRMModule crm = CRMModule.GetInstance(Session);
                 APIClient client = new APIClient(Session);
 
@@ -58,7 +58,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                         Client cl = new Client(item.ID, user.Email);
                         cl.NrRachunkuWirt = klient.Features.GetString("TorvavexBokRachWirt");
                         clients.Add(cl);
-                        t++;
+                        count++;
                     }
                 }
 
@@ -66,7 +66,7 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 // whatever the portal replied.
                 var p = client.VirtualAccountsPostAsync(clients).Result;
 
-                return new MessageBoxInformation("Informacja", $"Zakończono odświeżanie rachunków wirtualnych u {t} klientów");
+                return new MessageBoxInformation("Informacja", $"Zakończono odświeżanie rachunków wirtualnych u {count} klientów");
 
             }
             catch

@@ -231,15 +231,15 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                         LokalizacjaSzerokosc= item.LokalizacjaSzerokosc
                     };
 
-                    foreach (B_Wodomierz item2 in item.Wodomierze)
+                    foreach (B_Wodomierz wodomierz in item.Wodomierze)
                     {
-                        LogDoPliku.WriteLine($"Sprawdzam wodomierz {item2.ID}");
+                        LogDoPliku.WriteLine($"Sprawdzam wodomierz {wodomierz.ID}");
 
                         Wodomierz wds = new Wodomierz()
                         {
-                            Numer = item2.NumerFizyczny,
-                            Aktywny = item2.Aktywny,
-                            Legalizacja = (DateTime)item2.Legalizacja
+                            Numer = wodomierz.NumerFizyczny,
+                            Aktywny = wodomierz.Aktywny,
+                            Legalizacja = (DateTime)wodomierz.Legalizacja
                         };
                         lk.Wodomierze.Add(wds);
                     }
