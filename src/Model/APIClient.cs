@@ -90,7 +90,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/klienci").ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.GetAsync(AdresStrony + "/api/klienci").ConfigureAwait(false);
         // Turns any non-2xx status into an HttpRequestException, which the catch below logs and
         // rethrows.
         response.EnsureSuccessStatusCode();
@@ -155,7 +155,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
     {
       Thread.Sleep(RequestDelay);
       PriveTec.ZK.StronaInternetowa.Model.JSON.Client client = new PriveTec.ZK.StronaInternetowa.Model.JSON.Client(code, email);
-      HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/przenies-klienta", new StringContent(Model.JSON.JsonConverter.ToJson(client))).ConfigureAwait(false);
+      HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/przenies-klienta", new StringContent(Model.JSON.JsonConverter.ToJson(client))).ConfigureAwait(false);
       if (response.IsSuccessStatusCode)
       {
         return true;
@@ -210,7 +210,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/klienci-saldo").ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.GetAsync(AdresStrony + "/api/klienci-saldo").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
         return JsonConvert.DeserializeObject<List<PriveTec.ZK.StronaInternetowa.Model.JSON.Balance>>(responseBody);
@@ -231,7 +231,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.GetAsync("" + AdresStrony + "/api/rozrachunki/klient/"+code).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.GetAsync(AdresStrony + "/api/rozrachunki/klient/"+code).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
@@ -319,7 +319,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/rozrachunki/klient/" + code + "/usun", new StringContent(string.Empty)).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/rozrachunki/klient/" + code + "/usun", new StringContent(string.Empty)).ConfigureAwait(false);
         if (response.IsSuccessStatusCode)
         {
           return true;
@@ -354,7 +354,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         // The body is serialized before the delay, so a serialization error is thrown without
         // waiting.
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/rozrachunki/uuid/usun", new StringContent(Json)).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/rozrachunki/uuid/usun", new StringContent(Json)).ConfigureAwait(false);
 
         if (response.IsSuccessStatusCode)
         {
@@ -393,7 +393,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
           settlementList.Add(new PriveTec.ZK.StronaInternetowa.Model.JSON.Settlement(rozrachunek));
         }
 
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/rozrachunki/"+code, new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(settlementList))).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/rozrachunki/"+code, new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(settlementList))).ConfigureAwait(false);
        
         if (response.IsSuccessStatusCode)
         {
@@ -421,7 +421,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/zmiana/id", new StringContent(Model.JSON.JsonConverter.ToJson(client))).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/zmiana/id", new StringContent(Model.JSON.JsonConverter.ToJson(client))).ConfigureAwait(false);
         
 
         if (response.IsSuccessStatusCode)
@@ -454,7 +454,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       string json = Newtonsoft.Json.JsonConvert.SerializeObject(client);
       var stringContent = new StringContent(json);
 
-      HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/liczniki-wodomierze", stringContent).ConfigureAwait(false);
+      HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/liczniki-wodomierze", stringContent).ConfigureAwait(false);
       response.EnsureSuccessStatusCode();
       // Always true when reached, because the line above throws on any other status.
       return response.IsSuccessStatusCode;
@@ -478,7 +478,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         }
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(InvoiceList);
         var stringContent = new StringContent(json);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/faktury2/" + klient_id, stringContent).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/faktury2/" + klient_id, stringContent).ConfigureAwait(false);
         
         if (response.IsSuccessStatusCode)
         {
@@ -513,7 +513,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
 
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(Readings);
         var stringContent = new StringContent(json);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/odczyty/dodaj", stringContent).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/odczyty/dodaj", stringContent).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         return response.IsSuccessStatusCode;
       }
@@ -532,7 +532,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.GetAsync($"" + AdresStrony + "/api/odczyty").ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.GetAsync(AdresStrony + "/api/odczyty").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
         return JsonConvert.DeserializeObject<List<PriveTec.ZK.StronaInternetowa.Model.JSON.Reading>>(responseBody);
@@ -550,7 +550,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         Thread.Sleep(RequestDelay);
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(readings);
         var stringContent = new StringContent(json);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/odczyty/status", stringContent).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/odczyty/status", stringContent).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         return response.IsSuccessStatusCode;
       }
@@ -569,7 +569,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       try
       {
         Thread.Sleep(RequestDelay);
-        HttpResponseMessage response = await httpClient.GetAsync($"" + AdresStrony + "/api/deaktywacja/user").ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.GetAsync(AdresStrony + "/api/deaktywacja/user").ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         string responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
         return JsonConvert.DeserializeObject<List<DeactivatedUser>>(responseBody);
@@ -587,7 +587,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
         Thread.Sleep(RequestDelay);
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(users);
         var stringContent = new StringContent(json);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/deaktywacja/user", stringContent).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/deaktywacja/user", stringContent).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         return response.IsSuccessStatusCode;
       }
@@ -608,7 +608,7 @@ namespace PriveTec.ZK.StronaInternetowa.Model
       {
         Thread.Sleep(RequestDelay);
         string JSONcontent = Newtonsoft.Json.JsonConvert.SerializeObject(Clients);
-        HttpResponseMessage response = await httpClient.PostAsync("" + AdresStrony + "/api/klienci-rachunek", new StringContent(JSONcontent)).ConfigureAwait(false);
+        HttpResponseMessage response = await httpClient.PostAsync(AdresStrony + "/api/klienci-rachunek", new StringContent(JSONcontent)).ConfigureAwait(false);
         if (response.IsSuccessStatusCode)
         {
           return true;
