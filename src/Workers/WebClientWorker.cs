@@ -171,8 +171,8 @@ namespace PriveTec.ZK.StronaInternetowa.Workers
                 {
                     // Unlike the other paths, this builds a fresh context on the worker's session
                     // for the upload.
-                    Context dex = Context.Empty.Clone(Session);
-                    UploadSettlementsWorker worker = new UploadSettlementsWorker(dex);
+                    Context context = Context.Empty.Clone(Session);
+                    UploadSettlementsWorker worker = new UploadSettlementsWorker(context);
                     worker.UploadSettlements();
                 }
 

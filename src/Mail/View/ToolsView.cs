@@ -31,13 +31,13 @@ namespace PriveTec.ZK.StronaInternetowa.Mail.View {
         public static string SerializeJson<T>(List<T> ListaT) {
             // DataContractJsonSerializer writes UTF-8, and the StreamReader decodes it as UTF-8.
             var ser = new DataContractJsonSerializer(typeof(List<T>));
-            var stream1 = new MemoryStream();
-            ser.WriteObject(stream1, ListaT);
-            stream1.Position = 0;
-            StreamReader sr = new StreamReader(stream1);
+            var stream = new MemoryStream();
+            ser.WriteObject(stream, ListaT);
+            stream.Position = 0;
+            StreamReader sr = new StreamReader(stream);
             string s = sr.ReadToEnd();
             sr.Close();
-            stream1.Close();
+            stream.Close();
             return s;
         }
 
